@@ -25,7 +25,7 @@ namespace ConsoleApp1
                 Console.WriteLine("Directory created successfully.");
             }
 
-            string zipUrl = "https://downloads.example/VDMS.zip";
+            string zipUrl = args.Length > 0 ? args[0] : "https://downloads.example/VDMS.zip";
 
             // Download and extract the ZIP file
             DownloadAndExtractZip(zipUrl, downloadDirectory);
