@@ -29,6 +29,7 @@ namespace ConsoleApp1
 
             // Download and extract the ZIP file
             DownloadAndExtractZip(zipUrl, downloadDirectory);
+            CreateShortcut(Path.Combine(downloadDirectory, "VDMS.accde"), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "VDMS.lnk"));
 
             if (!IsOdbcDriver17Installed())
             {

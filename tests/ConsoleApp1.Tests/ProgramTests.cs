@@ -59,6 +59,25 @@ namespace ConsoleApp1.Tests
             Assert.Contains("An error occurred while downloading and extracting the ZIP file", output);
         }
 
+        [Fact]
+        public void ShortcutJob_PutsShortcutOnDesktop_OrReportsMissingDesktop()
+        {
+            byte[] zip = Package(("VDMS.accde", "new"));
+
+            var (code, output) = RunApp(zip);
+            Assert.Equal(0, code);
+            Assert.Contains("An error occurred while creating the shortcut", output);
+
+            Directory.CreateDirectory(Path.Combine(home, "Desktop"));
+            (_, output) = RunApp(zip);
+            string icon = Path.Combine(Path.GetDirectoryName(App)!, "ICon.ico");
+            string shortcut = File.ReadAllText(Path.Combine(home, "Desktop/VDMS.lnk"));
+            Assert.Contains(Path.Combine(DownloadDir, "VDMS.accde"), shortcut);
+            Assert.Contains(icon, shortcut);
+            Assert.True(File.Exists(icon));
+            Assert.Contains("Accde File Donwload Completed", output);
+        }
+
         static byte[] Package(params (string Name, string Text)[] files)
         {
             var stream = new MemoryStream();
