@@ -28,7 +28,11 @@ namespace ConsoleApp1
             string zipUrl = args.Length > 0 ? args[0] : "https://downloads.example/VDMS.zip";
 
             // Download and extract the ZIP file
-            DownloadAndExtractZip(zipUrl, downloadDirectory);
+            if (!DownloadAndExtractZip(zipUrl, downloadDirectory))
+            {
+                Environment.ExitCode = 1;
+                return;
+            }
             CreateShortcut(Path.Combine(downloadDirectory, "VDMS.accde"), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "VDMS.lnk"));
 
             if (!IsOdbcDriver17Installed())
@@ -82,7 +86,7 @@ namespace ConsoleApp1
             }
         }
 
-        private static void DownloadAndExtractZip(string zipFileUrl, string targetDirectory)
+        private static bool DownloadAndExtractZip(string zipFileUrl, string targetDirectory)
         {
             try
             {
@@ -101,16 +105,17 @@ namespace ConsoleApp1
                     }
 
                     // Unzip the downloaded file
-                    ExtractZipFile(tempZipPath, targetDirectory);
+                    return ExtractZipFile(tempZipPath, targetDirectory);
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine("An error occurred while downloading and extracting the ZIP file: " + ex.Message);
+                return false;
             }
         }
 
-        private static void ExtractZipFile(string zipFilePath, string targetDirectory)
+        private static bool ExtractZipFile(string zipFilePath, string targetDirectory)
         {
             try
             {
@@ -145,10 +150,12 @@ namespace ConsoleApp1
                         }
                     }
                 }
+                return true;
             }
             catch (Exception ex) 
             {
                 Console.WriteLine("An error occurred while extracting the ZIP file: " + ex.Message);
+                return false;
             }
         }
 

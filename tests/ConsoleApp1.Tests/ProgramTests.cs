@@ -49,13 +49,13 @@ namespace ConsoleApp1.Tests
         }
 
         [Fact]
-        public void DownloadFailure_IsReported_AndExitsZero()
+        public void DownloadFailure_IsReported_AsFailedExit()
         {
             Run("mono", Installer);
 
             var (code, output) = RunApp(null);
 
-            Assert.Equal(0, code);
+            Assert.Equal(1, code);
             Assert.Contains("An error occurred while downloading and extracting the ZIP file", output);
         }
 
